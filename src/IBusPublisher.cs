@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Core.RabbitMqTransport
+{
+    public interface IBusPublisher<T>
+    {
+        Task Publish(T message);
+    }
+}
